@@ -8,9 +8,13 @@ namespace WixSharp.Bootstrapper
 {
     public abstract class Package
     {
+        /// <summary>
+        /// The Id is the file name, with '-' replaced by '_', unless another is given.
+        /// </summary>
         protected Package(string sourceFile)
         {
             SourceFile = sourceFile;
+            Id = sourceFile.Split('\\', '/').Last().Replace('-', '_');
         }
 
         public string SourceFile { get; set; }
@@ -48,12 +52,8 @@ namespace WixSharp.Bootstrapper
 
     public class ExePackage : Package
     {
-        /// <summary>
-        /// The Id is the file name, with '-' replaced by '_'.
-        /// </summary>
         public ExePackage(string sourceFile) : base(sourceFile)
         {
-            Id = sourceFile.Split('\\', '/').Last().Replace('-', '_');
         }
 
         public string InstallCommand { get; set; }
@@ -72,7 +72,6 @@ namespace WixSharp.Bootstrapper
     {
         public MsiPackage(string sourceFile) : base(sourceFile)
         {
-            Id = sourceFile.Split('\\', '/').Last().Replace('-', '_');
         }
 
         public bool? Permanent { get; set; }
