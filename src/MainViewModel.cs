@@ -791,11 +791,15 @@ public class MainViewModel : INotifyPropertyChanged
     /// <param name="e"> Arguments sent with PlanCompleteEvent event</param>
     void OnPlanComplete(object sender, PlanCompleteEventArgs e)
     {
-        // A failed plan stops here, because Apply is called only on success. IntPtr.Zero passes no
-        // parent window.
+        // Apply is called only on success. IntPtr.Zero passes no parent window. A failed plan is
+        // reported as a failed apply, which ends the flow and enables Exit again.
         if (e.Status >= 0)
         {
             Bootstrapper.Engine.Apply(IntPtr.Zero);
+        }
+        else
+        {
+            OnApplyComplete(sender, new ApplyCompleteEventArgs(e.Status, ApplyRestart.None));
         }
     }
 

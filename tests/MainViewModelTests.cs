@@ -82,11 +82,14 @@ public class MainViewModelTests : IDisposable
     }
 
     [Fact]
-    public void FailedPlanDoesNotApply()
+    public void FailedPlanDoesNotApplyAndEndsTheFlow()
     {
         engine.PlanStatus = Failed;
         viewModel.InstallExecute();
         Assert.False(engine.Applied);
-        Assert.False(viewModel.IsSetupCompleted);
+        Assert.StartsWith("Installation of the JALNERIO Application is cancelled.", viewModel.SetupCompletionMessage);
+        Assert.True(viewModel.IsSetupCompleted);
+        Assert.True(viewModel.IsExitEnabled);
+        Assert.False(viewModel.IsInstallationRunning);
     }
 }
