@@ -34,6 +34,9 @@ public class BundleBuildTests
         var packages = bundle.Element(wix + "Chain").Elements().Where(e => e.Name.LocalName.EndsWith("Package")).ToList();
         Assert.Equal(new[] { "dotnet_runtime_8.0.4_win_x86.exe", "mosquitto_2.0.18_install_windows_x64.exe", "VC_redist.x64.exe", "JalnerioApplication" },
             packages.Select(p => (string)p.Attribute("Id")));
+        // Each ExePackage is detected through a variable that a search of the bundle sets.
+        var searched = bundle.Elements().Where(e => e.Name.NamespaceName == "http://schemas.microsoft.com/wix/UtilExtension").Select(e => (string)e.Attribute("Variable"));
+        Assert.All(packages.Where(p => p.Name.LocalName == "ExePackage"), p => Assert.Contains((string)p.Attribute("DetectCondition"), searched));
         var msi = packages.Last();
         Assert.Equal("MsiPackage", msi.Name.LocalName);
         Assert.Contains(msi.Elements(wix + "MsiProperty"),

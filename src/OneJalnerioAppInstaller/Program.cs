@@ -33,7 +33,7 @@ namespace OneJalnerioAppInstaller
                                RepairCommand = "/repair /quiet /norestart",
                                UninstallCommand = "/uninstall /quiet /norestart",
                                Compressed = true,
-                               DetectCondition = "Installed OR UPGRADINGPRODUCTCODE"
+                               DetectCondition = "DotNetRuntimeInstalled"
                            },
                             new ExePackage(mosquittoPath)
                             {
@@ -41,7 +41,7 @@ namespace OneJalnerioAppInstaller
                                 RepairCommand = "/S",
                                 UninstallCommand = "/S",
                                 Compressed = true,
-                                DetectCondition = "Installed OR UPGRADINGPRODUCTCODE"
+                                DetectCondition = "MosquittoInstalled"
                             },
                             new ExePackage(vcRedistPath)
                             {
@@ -49,7 +49,7 @@ namespace OneJalnerioAppInstaller
                                 RepairCommand = "/repair /quiet /norestart",
                                 UninstallCommand = "/uninstall /quiet /norestart",
                                 Compressed = true,
-                                DetectCondition = "Installed OR UPGRADINGPRODUCTCODE"
+                                DetectCondition = "VCRedistInstalled"
                             },
                             new MsiPackage(jalnerioAppPath) 
                             { 
@@ -71,6 +71,13 @@ namespace OneJalnerioAppInstaller
                     DisableModify = "yes",                    
                     Variables = Variables.ToStringVariables("CustomInstallPath=todo")
                 };
+
+            // These searches set the variables that the DetectConditions above read, as Burn
+            // knows no installer properties.
+            bootstrapper.AddWixFragment("Wix/Bundle",
+                new UtilDirectorySearch { Path = @"[ProgramFilesFolder]dotnet\shared\Microsoft.NETCore.App\8.0.4", Result = "exists", Variable = "DotNetRuntimeInstalled" },
+                new UtilFileSearch { Path = @"[ProgramFiles64Folder]mosquitto\mosquitto.exe", Result = "exists", Variable = "MosquittoInstalled" },
+                new UtilRegistrySearch { Root = "HKLM", Key = @"SOFTWARE\Microsoft\VisualStudio\14.0\VC\Runtimes\x64", Value = "Installed", Win64 = "yes", Variable = "VCRedistInstalled" });
             
             bootstrapper.Build("JalnerioAppInstaller.exe");
             
