@@ -16,18 +16,17 @@ namespace OneJalnerioAppInstaller
         static void Main()
         {            
             // These paths are resolved against the working directory when the bundle is built.
-            var netFrameworkPath = @".\Resources\dotnet-runtime-8.0.4-win-x86.exe";
+            var dotnetRuntimePath = @".\Resources\dotnet-runtime-8.0.4-win-x86.exe";
             var mosquittoPath = @".\Resources\mosquitto-2.0.18-install-windows-x64.exe";            
             var vcRedistPath = @".\Resources\VC_redist.x64.exe";
             // This is the app's MSI. The Id given to it below is the one that MainViewModel checks
             // in its detection and progress handlers.
             var jalnerioAppPath = @".\Resources\Jalnerio_64_driver.msi";
-            var mainStr = "JalnerioApp";
 
             // Packages are detected and applied in this order, with the app's MSI last.
             var bootstrapper =
-                new Bundle(mainStr,
-                           new ExePackage(netFrameworkPath)
+                new Bundle("JalnerioApp",
+                           new ExePackage(dotnetRuntimePath)
                            {
                                InstallCommand = "/install /quiet /norestart",
                                RepairCommand = "/repair /quiet /norestart",
