@@ -856,15 +856,15 @@ public class MainViewModel : INotifyPropertyChanged
         foreach (var keyName in keys)
         {
             // A path absent from this hive opens as null and is skipped.
-            using (RegistryKey currentUserKey = regKey.OpenSubKey(keyName))
+            using (RegistryKey uninstallKey = regKey.OpenSubKey(keyName))
             {
                 
-                if (currentUserKey == null)
+                if (uninstallKey == null)
                     continue;
 
-                foreach (string skName in currentUserKey.GetSubKeyNames())
+                foreach (string skName in uninstallKey.GetSubKeyNames())
                 {                    
-                    using (RegistryKey sk = currentUserKey.OpenSubKey(skName))
+                    using (RegistryKey sk = uninstallKey.OpenSubKey(skName))
                     {                        
                         try
                         {
