@@ -134,13 +134,11 @@ namespace WixSharp
         public static bool EnablePrivilege(string lpszPrivilege, bool bEnablePrivilege)
         {
             bool retval = false;
-            int ltkpOld = 0;
+            int returnLength = 0;
             IntPtr hToken = IntPtr.Zero;
 
             TOKEN_PRIVILEGES tkp = new TOKEN_PRIVILEGES();
             tkp.Privileges = new int[3];
-            TOKEN_PRIVILEGES tkpOld = new TOKEN_PRIVILEGES();
-            tkpOld.Privileges = new int[3];
 
             LUID tLUID = new LUID();
             tkp.PrivilegeCount = 1;
@@ -165,12 +163,12 @@ namespace WixSharp
 
                         // 256 bytes is more than the 16-byte structure needs.
                         const int bufLength = 256;
-                        IntPtr tu = Marshal.AllocHGlobal(bufLength);
-                        Marshal.StructureToPtr(tkp, tu, true);
+                        IntPtr newState = Marshal.AllocHGlobal(bufLength);
+                        Marshal.StructureToPtr(tkp, newState, true);
                         // AdjustTokenPrivileges reports success even when the token lacks the
                         // privilege, and the last error is then ERROR_NOT_ALL_ASSIGNED. So only a
                         // zero last error counts as success.
-                        if (AdjustTokenPrivileges(hToken, 0, tu, bufLength, IntPtr.Zero, ref ltkpOld) != 0)
+                        if (AdjustTokenPrivileges(hToken, 0, newState, bufLength, IntPtr.Zero, ref returnLength) != 0)
                         {
                             // No error returned but still must check GetLastError()
                             if (Marshal.GetLastWin32Error() == 0)
@@ -179,8 +177,7 @@ namespace WixSharp
                             }
                         }
 
-                        TOKEN_PRIVILEGES backup = (TOKEN_PRIVILEGES)Marshal.PtrToStructure(tu, typeof(TOKEN_PRIVILEGES));
-                        Marshal.FreeHGlobal(tu);
+                        Marshal.FreeHGlobal(newState);
                     }
                 }
             }
